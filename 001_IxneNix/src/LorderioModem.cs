@@ -161,7 +161,7 @@ namespace IxneNix
                         // The first data byte is read as an ASCII digit: '0' means Groundstation
                         // and any other digit means Lorderio. A non-digit byte throws
                         // FormatException.
-                        args.DeviceType = connectedDeviceType = int.Parse(((char)responsePacket.data[0]).ToString()) == 0 ? DeviceType.Groundstation : DeviceType.Lorderio;
+                        args.DeviceType = connectedDeviceType = int.Parse(((char)responsePacket.data[0]).ToString()) == 0 ? DeviceType.Groundstation : DeviceType.Satellite;
                         OnSatelliteConnect(this, args);
                         return true;
                     }

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace IxneNix
+{
+    public partial class App : Application
+    {
+    }
+}
