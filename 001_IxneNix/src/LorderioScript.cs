@@ -50,12 +50,12 @@ namespace IxneNix
         {
             innerCode = code;
             startLine = 0;
-            endLine = code.Split('\n').Length - 1;
 
             command_list = commandlist;
 
             stack.Add(0);
             lines = InitializeCode(code);
+            endLine = lines.Length;
             stack_end_line = Length;
         }
 
@@ -76,7 +76,8 @@ namespace IxneNix
                 if (words[0] == "Function")
                 {
                     // Jumps past the definition, so a function body runs only when it is called.
-                    line_num = GetFunction(Regex.Match(line, match_function).Result("$1")).endLine;
+                    line_num = GetFunction(Regex.Match(line, match_function).Result("$1")).endLine + 1;
+                    continue;
                 }
 
                 // "var x = 5" declares x, then drops "var" so the rest is handled as the
@@ -90,13 +91,16 @@ namespace IxneNix
                     words = words.Skip(1).ToArray();
                 }
 
-                // Type 3 is an assignment and type 1 a known command. Type 1 is checked second, so
-                // it wins, and any other line keeps the default 0.
+                // Type 3 is an assignment, type 1 a known command and type 2 a back-end command
+                // (wait, wait_ms). Type 1 is checked after type 3, so it wins, and any other line
+                // keeps the default 0.
                 SystemCommand command = new SystemCommand();
                 if (words.Length > 1 && words[1] == "=")
                     command.type = 3;
                 if (command_list.Exists(x => x.command == words[0]))
                     command.type = 1;
+                if (backEndCommandList.Contains(words[0]))
+                    command.type = 2;
 
                 command.line = string.Join(" ", words);
 
@@ -192,9 +196,25 @@ namespace IxneNix
                     Function f = GetFunction(words[0]);
                     if (f != null)
                     {
+                        // Each parameter takes the value of the matching argument, and is added
+                        // to the variables when it is not there yet.
+                        String[] arguments = Regex.Match(line, @"\((.*)\)").Groups[1].Value.Replace(" ", "").Split(',');
+                        for (int i = 0; i < f.parameters.Count; i++)
+                        {
+                            String value = parseVariable(arguments[i]);
+                            Variable v = GetVariable(f.parameters[i]);
+                            if (v == null)
+                            {
+                                v = new Variable();
+                                v.name = f.parameters[i];
+                                variables.Add(v);
+                            }
+                            v.value = value;
+                        }
                         stack.Add(f.startLine);
                         line_num = f.startLine;
                         stack_depth++;
+                        stack_end_line = f.endLine;
                     }
 
                     else if (words[0].Length >= 2 || words.Length > 1)
@@ -368,7 +388,7 @@ namespace IxneNix
                     Function f = new Function(block, name);
                     f.name = name;
 
-                    f.parameters = parameters.Replace(" ", "").Split(',').ToList();
+                    f.parameters = parameters.Replace(" ", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                     functions.Add(f);
                 }
                 counter++;

@@ -5,8 +5,8 @@ namespace IxneNix
     public class SystemCommand
     {
         /// <summary>
-        /// Type 0 is a UI command or an unclassified line, type 1 a known command, and type 3 an
-        /// assignment.
+        /// Type 0 is a UI command or an unclassified line, type 1 a known command, type 2 a
+        /// back-end command (wait, wait_ms), and type 3 an assignment.
         /// </summary>
         public int type;
         public String line;
