@@ -34,6 +34,7 @@ namespace IxneNix
             number_of_packets = value;
             this.Dispatcher.Invoke(() =>
                 {
+                    lbl_packet_count.Content = "Packets: " + number_of_packets;
                 });
             } 
         }
@@ -284,6 +285,7 @@ namespace IxneNix
             s += watch.Elapsed.Seconds.ToString() + " s";
             this.Dispatcher.Invoke(() =>
             {
+                lbl_timer.Content = s;
             });
         }
 
