@@ -27,7 +27,8 @@ namespace One_Sgp4
         public static Tle parseTle(string line1, string line2, string name)
         {
             // The epoch is YYDDD.DDDDDDDD: two-digit year (57 to 99 are 19xx) and day of the year.
-            int year = Field(line1, 18, 2) < 57 ? 2000 + (int)Field(line1, 18, 2) : 1900 + (int)Field(line1, 18, 2);
+            int year = (int)Field(line1, 18, 2);
+            year += year < 57 ? 2000 : 1900;
             return new Tle
             {
                 name = name,
