@@ -75,6 +75,16 @@ namespace Tests
                          Run("Function f(a){\nblink a\n}\nf(3)\nblink 8\nf(4)\nblink 9\n"));
         }
 
+        [Theory]
+        [InlineData("Function f(n){\nvar i = 0\nfor i to n{\nblink i\n}\n}\nf(2)\nblink 9", "3: i = 0|1: blink 1|1: blink 2|1: blink 9")]
+        [InlineData("Function f(x){\nif x = 1{\nblink 1\n}else{\nblink 2\n}\n}\nf(2)\nf(1)\nblink 9", "1: blink 2|1: blink 1|1: blink 9")]
+        [InlineData("var x = 1\nif x = 1{\nif x = 1{\nblink 1\n}\nblink 2\n}\nblink 9", "3: x = 1|1: blink 1|1: blink 2|1: blink 9")]
+        [InlineData("var i = 0\nvar n = 2\nfor i to n{\nif i = 1{\nblink 1\n}\nblink i\n}\nblink 9", "3: i = 0|3: n = 2|1: blink 1|1: blink 1|1: blink 2|1: blink 9")]
+        public void NestedBlock_EndsOnlyItself(string code, string expected)
+        {
+            Assert.Equal(expected.Split('|'), Run(code));
+        }
+
         [Fact]
         public void Function_WithoutABrace_Throws()
         {

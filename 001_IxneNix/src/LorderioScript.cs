@@ -27,6 +27,11 @@ namespace IxneNix
         private List<List<Variable>> stack_variables = new List<List<Variable>>();
         private int stack_depth = 0;
         private int stack_end_line;
+        /// <summary>
+        /// The end lines of the enclosing blocks: stack_end_line is added here when a block is
+        /// entered and taken back when it ends.
+        /// </summary>
+        private List<int> stack_end_lines = new List<int>();
 
         /// <summary>
         /// Group 1 is the name and group 2 the parameter list. For example, "Function blink(a, b)"
@@ -112,6 +117,7 @@ namespace IxneNix
                     stack.Add(line_num);
                     stack[stack_depth] = stack[stack_depth]-1;
                     stack_depth++;
+                    stack_end_lines.Add(stack_end_line);
                     stack_end_line = FindEndOfCodeBlock(lines, stack[stack_depth] + 1);
                 }
                 else if (words[0] == "for")
@@ -119,6 +125,7 @@ namespace IxneNix
                     stack.Add(line_num);
                     stack[stack_depth] = stack[stack_depth] - 1;
                     stack_depth++;
+                    stack_end_lines.Add(stack_end_line);
                     stack_end_line = FindEndOfCodeBlock(lines, stack[stack_depth] + 1);
 
                     Variable v1 = GetVariable(words[1]);
@@ -132,7 +139,8 @@ namespace IxneNix
                         stack.RemoveAt(stack_depth);
                         stack_depth--;
                         line_num = stack_end_line;
-                        stack_end_line = Length;
+                        stack_end_line = stack_end_lines.Last();
+                        stack_end_lines.RemoveAt(stack_end_lines.Count - 1);
                     }
 
                     i++;
@@ -149,6 +157,7 @@ namespace IxneNix
                         stack.Add(line_num);
                         stack[stack_depth] = closeQuote + 1;
                         stack_depth++;
+                        stack_end_lines.Add(stack_end_line);
                         stack_end_line = closeQuote;
 
                         // Only the exact line "}else" is recognised as an else branch.
@@ -163,6 +172,7 @@ namespace IxneNix
                         {
                             stack.Add(closeQuote + 1);
                             line_num = closeQuote + 1;
+                            stack_end_lines.Add(stack_end_line);
                             stack_end_line = FindEndOfCodeBlock(lines, closeQuote + 1);
                             stack[stack_depth] = stack_end_line;
                             stack_depth++;
@@ -171,7 +181,6 @@ namespace IxneNix
                         {
                             // Setting line_num to the closing brace makes the line_num++ below
                             // resume just after it.
-                            stack_end_line = FindEndOfCodeBlock(lines, closeQuote + 1);
                             line_num = closeQuote;
                         }
                     }
@@ -188,7 +197,8 @@ namespace IxneNix
                             stack.RemoveAt(stack_depth);
                             stack_depth--;
                             line_num = stack[stack_depth] - 1;
-                            stack_end_line = Length;
+                            stack_end_line = stack_end_lines.Last();
+                            stack_end_lines.RemoveAt(stack_end_lines.Count - 1);
                         }
                     }
 
@@ -214,6 +224,7 @@ namespace IxneNix
                         stack.Add(f.startLine);
                         line_num = f.startLine;
                         stack_depth++;
+                        stack_end_lines.Add(stack_end_line);
                         stack_end_line = f.endLine;
                     }
 
