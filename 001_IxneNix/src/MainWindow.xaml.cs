@@ -203,8 +203,9 @@ namespace IxneNix
                         {
                             LorderioCommand lorderioCommand = commands.First(c => c.command == words[0]);
                             string[] parameters = words.Skip(1).Select(script.parseVariable).ToArray();
+                            int sent = modem.sentCount;
                             modem.SendCommand(LorderioModem.EncodeCommand(lorderioCommand, parameters));
-                            Log("Sent: " + string.Join(" ", words.Take(1).Concat(parameters)));
+                            Log((modem.sentCount > sent ? "Sent: " : "Not sent, no device: ") + string.Join(" ", words.Take(1).Concat(parameters)));
                         }
                         else if (command.type == SystemCommandType.Assigment)
                         {
