@@ -11,7 +11,6 @@ namespace One_Sgp4
     /// </summary>
     public class Tle
     {
-        internal string name;
         internal int satNumber;
         internal DateTime epoch;
         internal double inclination;
@@ -31,7 +30,6 @@ namespace One_Sgp4
             year += year < 57 ? 2000 : 1900;
             return new Tle
             {
-                name = name,
                 satNumber = (int)Field(line1, 2, 5),
                 epoch = new DateTime(year, 1, 1).AddDays(Field(line1, 20, 12) - 1),
                 inclination = Field(line2, 8, 8),
