@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using IxneNix;
 using Xunit;
 
@@ -49,11 +51,13 @@ namespace Tests
             Assert.Equal(Enumerable.Repeat("1: blink 1", 6), Run("loop{\nblink 1\n}\nblink 9", 6));
         }
 
-        [Fact]
-        public void For_RunsItsBodyUntilTheCounterReachesTheEnd()
+        [Theory]
+        [InlineData("n")]
+        [InlineData("4")]
+        public void For_RunsItsBodyUntilTheCounterReachesTheEnd(string bound)
         {
             Assert.Equal(new[] { "3: i = 1", "3: n = 4", "1: blink 2", "1: blink 3", "1: blink 4", "1: blink 9" },
-                         Run("var i = 1\nvar n = 4\nfor i to n{\nblink i\n}\nblink 9"));
+                         Run("var i = 1\nvar n = 4\nfor i to " + bound + "{\nblink i\n}\nblink 9"));
         }
 
         [Theory]
@@ -89,6 +93,27 @@ namespace Tests
         public void Function_WithoutABrace_Throws()
         {
             Assert.Throws<ExpectedCharacterException>(() => new LorderioScript("Function f()\nblink 1\n", Commands));
+        }
+
+        [Fact]
+        public void Codeblock_WithAnUnclosedInnerBlock_Throws()
+        {
+            var parent = new Codeblock { innerCode = "{\nloop\n{\nblink 1" };
+
+            Task build = Task.Run(() => new Codeblock(parent, 0, 4));
+
+            var e = Assert.Throws<AggregateException>(() => build.Wait(5000));
+            Assert.IsType<ExpectedCharacterException>(e.InnerException);
+        }
+
+        [Fact]
+        public void Codeblock_NestedBlocks_ShareTheOuterVariables()
+        {
+            var parent = new Codeblock { innerCode = "{\nloop\n{\nloop\n{\nblink 1\n}\n}\n}" };
+
+            var block = new Codeblock(parent, 0, 8);
+
+            Assert.Same(parent.variables, block.Children[0].Children[0].variables);
         }
     }
 }

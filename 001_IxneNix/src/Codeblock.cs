@@ -86,8 +86,8 @@ namespace IxneNix
             this.Parent = parent;
             this.startLine = start;
             this.endLine = end;
-            this.InitializeInnerCode();
             variables = parent.variables;
+            this.InitializeInnerCode();
 
             Parent.Children.Add(this);
         } 
@@ -102,7 +102,7 @@ namespace IxneNix
             }
 
             // The first line must contain '{', because Result throws on a failed match.
-            lines[0] = Regex.Match(lines[0], @".*?{").Result("");
+            lines[0] = Regex.Match(lines[0], @"{(.*)").Result("$1");
 
             lines = lines.Where(c => c.Length != 0).ToArray();
 
@@ -115,6 +115,7 @@ namespace IxneNix
                 int start = FindBeginningOfCodeBlock(innerCode, i);
                 if (start == -1) return;
                 i = FindEndOfCodeBlock(innerCode, start);
+                if (i == -1) throw new ExpectedCharacterException("Expected character: } to end Codeblock", start, '}');
                 Codeblock cblock = new Codeblock(this, start, i);
             }
 

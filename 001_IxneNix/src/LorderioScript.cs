@@ -129,10 +129,10 @@ namespace IxneNix
                     stack_end_line = FindEndOfCodeBlock(lines, stack[stack_depth] + 1);
 
                     Variable v1 = GetVariable(words[1]);
-                    Variable v2 = GetVariable(words[3]);
+                    String v2 = parseVariable(words[3]);
 
                     int i = Int32.Parse(v1.value);
-                    int end = Int32.Parse(v2.value);
+                    int end = Int32.Parse(v2);
 
                     if (i >= end)
                     {
