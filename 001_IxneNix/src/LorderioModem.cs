@@ -92,7 +92,7 @@ namespace IxneNix
                 }
                 ConnectionEventArgs args = new ConnectionEventArgs();
                 args.DeviceType = connectedDeviceType;
-                OnSatelliteDisconnect(this, args);
+                OnSatelliteDisconnect?.Invoke(this, args);
             }
         }
 
@@ -136,10 +136,11 @@ namespace IxneNix
                 expectedCommandID = 3;
                 if (Port.IsOpen)
                 {
-                    // Stale bytes are dropped so that earlier traffic is not taken as the ping
-                    // reply.
+                    // Stale bytes and queued replies are dropped so that earlier traffic is not
+                    // taken as the ping reply.
                     Port.DiscardInBuffer();
                     Port.DiscardOutBuffer();
+                    lock (internalPackets) internalPackets.Clear();
 
                     SendCommand(EncodeCommand(command));
                     DownstreamPacket responsePacket = ReadPingResponse(500);
@@ -162,7 +163,7 @@ namespace IxneNix
                         // and any other digit means Lorderio. A non-digit byte throws
                         // FormatException.
                         args.DeviceType = connectedDeviceType = int.Parse(((char)responsePacket.data[0]).ToString()) == 0 ? DeviceType.Groundstation : DeviceType.Satellite;
-                        OnSatelliteConnect(this, args);
+                        OnSatelliteConnect?.Invoke(this, args);
                         return true;
                     }
                 }
@@ -207,9 +208,12 @@ namespace IxneNix
                 }
 
             }
-            DownstreamPacket res = internalPackets[0];
-            internalPackets.RemoveAt(0);
-            return res;
+            lock (internalPackets)
+            {
+                DownstreamPacket res = internalPackets[0];
+                internalPackets.RemoveAt(0);
+                return res;
+            }
         }
 
         /// <summary>
@@ -251,7 +255,7 @@ namespace IxneNix
                     {
                         continue;
                     }
-                    int read = Port.Read(buf, index, Port.BytesToRead);
+                    int read = Port.Read(buf, index, Math.Min(Port.BytesToRead, buf.Length - index));
                     PrintNBytes(buf, index, read);
                     index += read;
                     // Both header wait loops give up 20 ms after this start. The timer is reset
@@ -279,7 +283,7 @@ namespace IxneNix
 
                         if (matchCode == 1)
                         {
-                            index += Port.Read(buf, index, Port.BytesToRead);
+                            index += Port.Read(buf, index, Math.Min(Port.BytesToRead, buf.Length - index));
                             continue;
                         }
 
@@ -310,7 +314,7 @@ namespace IxneNix
                                     break;
                                 }
                                 if (Port.BytesToRead > 0)
-                                    index += Port.Read(buf, index, Port.BytesToRead);
+                                    index += Port.Read(buf, index, Math.Min(Port.BytesToRead, buf.Length - index));
                             }
                             if (intraPacketTimeout) break;
 
@@ -327,7 +331,7 @@ namespace IxneNix
                                     break;
                                 }
                                 if (Port.BytesToRead > 0)
-                                    index += Port.Read(buf, index, Port.BytesToRead);
+                                    index += Port.Read(buf, index, Math.Min(Port.BytesToRead, buf.Length - index));
                             }
                             if (intraPacketTimeout) break;
 
@@ -372,9 +376,9 @@ namespace IxneNix
         }
 
         /// <summary>
-        /// Overwrites temp.jpg each time. Writes the already buffered bytes, then reads the port
-        /// until the JPEG end marker FF D9. After 1 s in total it returns with a partial file and
-        /// raises no event.
+        /// Overwrites temp.jpg each time. Writes the already buffered bytes, then, unless they hold
+        /// the JPEG end marker FF D9, reads the port until it. After 1 s in total it returns with a
+        /// partial file and raises no event.
         /// </summary>
         void saveStreamToFile(byte[] existingData, int offset, int length)
         {
@@ -390,6 +394,12 @@ namespace IxneNix
 
                     byte lastByte = currentByte = 0;
                     bool fileComplete = false;
+                    for (int i = offset; i < offset + length && !fileComplete; i++)
+                    {
+                        lastByte = currentByte;
+                        currentByte = existingData[i];
+                        fileComplete = currentByte == (byte)0xD9 && lastByte == (byte)0xFF;
+                    }
                     while (!fileComplete)
                     {
                         if (sw.ElapsedMilliseconds > 1000) return; //timeout
@@ -485,7 +495,7 @@ namespace IxneNix
                 {
                     if (packet.commandID == expectedCommandID && packet.targetID == expectedTargetID)
                     {
-                        internalPackets.Add(packet);
+                        lock (internalPackets) internalPackets.Add(packet);
                     }
                     else
                     {
