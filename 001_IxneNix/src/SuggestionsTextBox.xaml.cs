@@ -86,8 +86,8 @@ namespace IxneNix
         private void UpdateBackText(int offset)
         {
             // With an empty box, no key but Up or Down, Up from the first entry, or Down from
-            // index Suggestions.Count - 1 clears the suggestion and resets the offset to -1.
-            if (offset == 0 && Front.Text.Length == 0 || offset == -1 && Front.Text.Length == 0 && SuggestionListOffset == 0 || offset == 1 && Front.Text.Length == 0 && SuggestionListOffset == Suggestions.Count - 1)
+            // the last earlier command clears the suggestion and resets the offset to -1.
+            if (offset == 0 && Front.Text.Length == 0 || offset == -1 && Front.Text.Length == 0 && SuggestionListOffset == 0 || offset == 1 && Front.Text.Length == 0 && SuggestionListOffset == PreviousCommands.Count - 1)
             {
                 SuggestionListOffset = -1;
                 Back.Text = "";

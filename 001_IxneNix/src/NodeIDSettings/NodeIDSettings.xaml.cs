@@ -105,6 +105,7 @@ namespace IxneNix.NodeIDSettings
         {
             NodeItems.Remove((NodeIDItem)sender);
             stackPanel.Children.Remove((NodeIDItem)sender);
+            SettingsItem_OnSettingsChanged(sender, e);
         }
         private void SettingsItem_OnSettingsChanged(object sender, SettingsChangeArgs e)
         {
