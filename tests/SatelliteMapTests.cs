@@ -8,17 +8,18 @@ namespace Tests
     public class MapProjectionTests
     {
         [Theory]
-        [InlineData(MapProjectionType.Equirectangular)]
-        [InlineData(MapProjectionType.Cylindrical)]
-        [InlineData(MapProjectionType.Bonne)]
-        public void ProjectAndInverse_GiveTheCoordinateBack(MapProjectionType type)
+        [InlineData(MapProjectionType.Equirectangular, 30, 40)]
+        [InlineData(MapProjectionType.Cylindrical, 30, 40)]
+        [InlineData(MapProjectionType.Bonne, 30, 40)]
+        [InlineData(MapProjectionType.Bonne, 70, 170)]
+        public void ProjectAndInverse_GiveTheCoordinateBack(MapProjectionType type, double latitude, double longitude)
         {
-            var position = MapProjection.ProjectCoordinates(new Coordinate(30, 40, 0), type, 800, 400);
+            var position = MapProjection.ProjectCoordinates(new Coordinate(latitude, longitude, 0), type, 800, 400);
 
             Coordinate back = MapProjection.InverseProjection(position, type, 800, 400);
 
-            Assert.Equal(30, back.getLatitude(), 5);
-            Assert.Equal(40, back.getLongitude(), 5);
+            Assert.Equal(latitude, back.getLatitude(), 5);
+            Assert.Equal(longitude, back.getLongitude(), 5);
         }
 
         [Fact]
@@ -52,6 +53,15 @@ namespace Tests
 
             Assert.True(longitudes.Item1 < 30);
             Assert.Equal(30, (longitudes.Item1 + longitudes.Item2) / 2, 5);
+        }
+
+        [Fact]
+        public void FindHorizonLatitude_LiesAtTheRadiusFromThePoint()
+        {
+            var latitudes = Angles.FindHorizonLatitude(10, 30, 32, 1000, 6371, degrees: true);
+
+            Assert.Equal(1000, Angles.OrthodromicDistance(latitudes.Item1, 32, 10, 30, 6371, degrees: true), 2);
+            Assert.Equal(1000, Angles.OrthodromicDistance(latitudes.Item2, 32, 10, 30, 6371, degrees: true), 2);
         }
 
         [Fact]

@@ -175,10 +175,13 @@ namespace SatelliteMap
             // it into a central angle before it is halved.
             var h = 2 * Math.Pow(Math.Sin(radius / (2 * sphereRadius)), 2) - 1;
 
-            var d = Math.Sqrt(Square(c) * Square(Math.Cos(pointLat)) + 2 * c * Square(Math.Cos(pointLat)) + Square(Math.Sin(pointLat)) + Square(Math.Cos(pointLat)));
+            var d = Math.Sqrt(Square(c) * Square(Math.Cos(pointLat)) - 2 * c * Square(Math.Cos(pointLat)) + Square(Math.Sin(pointLat)) + Square(Math.Cos(pointLat)));
 
-            var v = Math.Acos(Math.Sin(pointLat) / d);
-            var vv = Math.Acos((-1 * Math.Sin(pointLat)) / d);
+            // h is minus the cosine of that central angle. Atan2 gives the latitude on the
+            // meridian newLon nearest the point, and the two latitudes lie either side of it; one
+            // beyond 90 lies across the pole.
+            var v = Math.Atan2(Math.Sin(pointLat), Math.Cos(pointLat) * (1 - c)) + Math.Acos(-h / d);
+            var vv = Math.Atan2(Math.Sin(pointLat), Math.Cos(pointLat) * (1 - c)) - Math.Acos(-h / d);
             Console.WriteLine("Lat1: {0}, lat2: {1}", RadianToDegree(v), RadianToDegree(vv));
 
             // Both values are returned in degrees even when the inputs were given in radians.

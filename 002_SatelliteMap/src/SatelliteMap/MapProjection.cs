@@ -187,12 +187,12 @@ namespace SatelliteMap
             var x = Proportion(pos.x, mapWidth, Math.PI) - Math.PI / 2;
             var y = Proportion(mapHeight - pos.y, mapHeight, Math.PI) - Math.PI / 2;
             // Math.Sign of the parallel gives the correct branch for standard parallels in the
-            // southern hemisphere.
+            // southern hemisphere, here and in the arc angle below.
             var rho = Math.Sign(standardParallel) * Math.Sqrt(x * x + Math.Pow(cot(standardParallel) - y, 2));
             var latitude = cot(standardParallel) + standardParallel - rho;
-            // When x and cot(standardParallel) - y are both 0, at the cone apex, this gives 0/0
-            // and produces NaN.
-            var longitude = centralMeridian + rho / Math.Cos(latitude) * Math.Atan(x / (cot(standardParallel) - y));
+            // When x and cot(standardParallel) - y are both 0, at the cone apex, Atan2 gives 0, so
+            // the longitude is the central meridian.
+            var longitude = centralMeridian + rho / Math.Cos(latitude) * Math.Atan2(Math.Sign(standardParallel) * x, Math.Sign(standardParallel) * (cot(standardParallel) - y));
 
             Coordinate output = new Coordinate(latitude, longitude, 0);
             // The inverse works in radians throughout, and only the final coordinate is converted
