@@ -130,12 +130,14 @@ namespace SatelliteMap
                 using (Graphics graph = Graphics.FromImage(blankMap))
                 {
                     Rectangle ImageSize = new Rectangle(0, 0, map.Width, map.Height);
-                    graph.FillRectangle(new SolidBrush(System.Drawing.Color.FromArgb(0,0,0,0)), ImageSize);
+                    using (var brush = new SolidBrush(System.Drawing.Color.FromArgb(0,0,0,0)))
+                        graph.FillRectangle(brush, ImageSize);
                 }
 
                 mapView.Source = BitmapToImageSource(blankMap);
+                blankMap.Dispose();
             }
-            
+            map.Dispose();
         }
 
         public void UpdateMap(Satellite satellite, EpochTime time)
@@ -179,6 +181,11 @@ namespace SatelliteMap
                     }
                     catch (ArgumentException)
                     {
+                        nightMap.Dispose();
+                        graph.Dispose();
+                        map.Dispose();
+                        myFont.Dispose();
+                        myFontBrush.Dispose();
                         // forceMapUpdate skips the cache branch, so this recursion goes only one
                         // level deep before it returns.
                         UpdateMap(satellites, time, forceMapUpdate:true);
@@ -273,6 +280,7 @@ namespace SatelliteMap
                     MapProjection.MapPosition subPoint = SatelliteMap.MapProjection.ProjectCoordinates(subsatPoint, MapProjection, MapWidth, MapHeight);
                     graph.DrawImage(sat.SatelliteIcon, new RectangleF((float)(subPoint.x - iconsize * 0.5), (float)(subPoint.y - iconsize * 0.5), iconsize, iconsize));
                     graph.DrawString(sat.SatelliteName, myFont, myFontBrush, (float)subPoint.x + FontSize, (float)(subPoint.y - FontSize * 0.75));
+                    OrbitPen.Dispose();
                 }
                 //Draw Groundstation if it exists
                 if (GroundstationImage != null && GroundstationPosition != null)
@@ -289,6 +297,8 @@ namespace SatelliteMap
 
             //Dispose
             map.Dispose();
+            myFont.Dispose();
+            myFontBrush.Dispose();
         }
 
         private List<PointF[]> SplitTrajectoryLists(List<PointF> trajectoryPoints)
