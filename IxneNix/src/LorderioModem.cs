@@ -33,7 +33,7 @@ namespace IxneNix
         public event NewPacketReceivedHandler OnImageComplete;
         public event NewPacketReceivedHandler OnImageUpdate;
 
-        public delegate void ConnectiontEventHandler(object sender, ConnectionEventArgs e);
+        public delegate void ConnectionEventHandler(object sender, ConnectionEventArgs e);
 
         public SerialPort Port = new SerialPort();
 
@@ -41,8 +41,8 @@ namespace IxneNix
         public event NewRawLogReceivedHandler OnRawLogReceive;
 
 
-        public event ConnectiontEventHandler OnSatelliteDisconnect;
-        public event ConnectiontEventHandler OnSatelliteConnect;
+        public event ConnectionEventHandler OnSatelliteDisconnect;
+        public event ConnectionEventHandler OnSatelliteConnect;
 
         public bool ModemRunning { get; private set; } = false;
 
@@ -132,8 +132,8 @@ namespace IxneNix
                 // These are set before the ping is sent, so the reply decoded on the serial thread
                 // goes to internalPackets.
                 waitingForPackets = true;
-                expectedTargetID = 10;
-                expectedCommandID = 3;
+                expectedTargetID = command.target_id;
+                expectedCommandID = command.command_id;
                 if (Port.IsOpen)
                 {
                     // Stale bytes and queued replies are dropped so that earlier traffic is not
@@ -341,7 +341,7 @@ namespace IxneNix
                             {
                                 if(Port.BytesToRead > 0)
                                 {
-                                    var rubbish = Port.ReadExisting();
+                                    Port.ReadExisting();
                                 }
                             }
 
@@ -385,33 +385,33 @@ namespace IxneNix
             Stopwatch sw = new Stopwatch();
             sw.Start();
             Port.DiscardNull = false;
-            using (FileStream fileSave = File.Create(MainWindow.folderPath + $"/temp.jpg"))
+            using (FileStream fileSave = File.Create(MainWindow.folderPath + "/temp.jpg"))
             {
                 using (BinaryWriter bw = new BinaryWriter(fileSave))
                 {
                     bw.Write(existingData, offset, length);
                     byte currentByte = 0;
 
-                    byte lastByte = currentByte = 0;
+                    byte lastByte = 0;
                     bool fileComplete = false;
                     for (int i = offset; i < offset + length && !fileComplete; i++)
                     {
                         lastByte = currentByte;
                         currentByte = existingData[i];
-                        fileComplete = currentByte == (byte)0xD9 && lastByte == (byte)0xFF;
+                        fileComplete = currentByte == 0xD9 && lastByte == 0xFF;
                     }
                     while (!fileComplete)
                     {
                         if (sw.ElapsedMilliseconds > 1000) return; //timeout
                         int bytesToRead = Port.BytesToRead;
-                        byte[] array1 = new byte[bytesToRead];
-                        bytesToRead = Port.Read(array1, 0, bytesToRead);
+                        byte[] portBytes = new byte[bytesToRead];
+                        bytesToRead = Port.Read(portBytes, 0, bytesToRead);
                         for (int i = 0; i < bytesToRead; i++)
                         {
                             lastByte = currentByte;
-                            currentByte = array1[i];
+                            currentByte = portBytes[i];
                             bw.Write(currentByte);
-                            if (currentByte == (byte)0xD9 && lastByte == (byte)0xFF)
+                            if (currentByte == 0xD9 && lastByte == 0xFF)
                             {
                                 fileComplete = true;
                                 break;
@@ -437,14 +437,14 @@ namespace IxneNix
         {
             const ulong fnv_prime = 16777619;
             const ulong offset_basis = 2166136261;
-            const ulong ulong_max = 4294967296;
+            const ulong uint_modulus = 4294967296;
 
             ulong hashValue = offset_basis;
 
             for (int i = 0; i < length; i++)
             {
                 hashValue = hashValue ^ data[i];
-                hashValue = (hashValue * fnv_prime) % ulong_max;
+                hashValue = (hashValue * fnv_prime) % uint_modulus;
             }
 
             return (uint) hashValue;
