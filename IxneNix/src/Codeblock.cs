@@ -116,7 +116,7 @@ namespace IxneNix
                 if (start == -1) return;
                 i = FindEndOfCodeBlock(innerCode, start);
                 if (i == -1) throw new ExpectedCharacterException("Expected character: } to end Codeblock", start, '}');
-                Codeblock cblock = new Codeblock(this, start, i);
+                new Codeblock(this, start, i);
             }
 
             //If there exist any codeblocks then they already have been added as children.

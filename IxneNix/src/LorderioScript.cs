@@ -101,11 +101,11 @@ namespace IxneNix
                 // keeps the default 0.
                 SystemCommand command = new SystemCommand();
                 if (words.Length > 1 && words[1] == "=")
-                    command.type = 3;
+                    command.type = SystemCommandType.Assigment;
                 if (command_list.Exists(x => x.command == words[0]))
-                    command.type = 1;
+                    command.type = SystemCommandType.SatelliteCommand;
                 if (backEndCommandList.Contains(words[0]))
-                    command.type = 2;
+                    command.type = SystemCommandType.BackEndCommand;
 
                 command.line = string.Join(" ", words);
 
@@ -150,30 +150,30 @@ namespace IxneNix
                 {
                     Variable v1 = GetVariable(words[1]);
                     String v2 = parseVariable(words[3]);
-                    int closeQuote = FindEndOfCodeBlock(lines, stack[stack_depth]);
+                    int closeBrace = FindEndOfCodeBlock(lines, stack[stack_depth]);
 
                     if (v1.value == v2)
                     {
                         stack.Add(line_num);
-                        stack[stack_depth] = closeQuote + 1;
+                        stack[stack_depth] = closeBrace + 1;
                         stack_depth++;
                         stack_end_lines.Add(stack_end_line);
-                        stack_end_line = closeQuote;
+                        stack_end_line = closeBrace;
 
                         // Only the exact line "}else" is recognised as an else branch.
-                        if (lines[closeQuote] == "}else")
+                        if (lines[closeBrace] == "}else")
                         {
-                            stack[stack_depth-1] = FindEndOfCodeBlock(lines, closeQuote + 1);
+                            stack[stack_depth-1] = FindEndOfCodeBlock(lines, closeBrace + 1);
                         }
                     }
                     else
                     {
-                        if (lines[closeQuote] == "}else")
+                        if (lines[closeBrace] == "}else")
                         {
-                            stack.Add(closeQuote + 1);
-                            line_num = closeQuote + 1;
+                            stack.Add(closeBrace + 1);
+                            line_num = closeBrace + 1;
                             stack_end_lines.Add(stack_end_line);
-                            stack_end_line = FindEndOfCodeBlock(lines, closeQuote + 1);
+                            stack_end_line = FindEndOfCodeBlock(lines, closeBrace + 1);
                             stack[stack_depth] = stack_end_line;
                             stack_depth++;
                         }
@@ -181,7 +181,7 @@ namespace IxneNix
                         {
                             // Setting line_num to the closing brace makes the line_num++ below
                             // resume just after it.
-                            line_num = closeQuote;
+                            line_num = closeBrace;
                         }
                     }
                 }
@@ -284,7 +284,7 @@ namespace IxneNix
             int index = uiElements.Last() + 1;
             uiElements.Add(index);
             SystemCommand sc = new SystemCommand();
-            sc.type = 0;
+            sc.type = SystemCommandType.UICommand;
             sc.line = command;
             sc.parameter = ReadParameter(parameter);
             return sc;
@@ -397,7 +397,6 @@ namespace IxneNix
 
                     Codeblock block = GetFollowingCodeblock(this, counter);
                     Function f = new Function(block, name);
-                    f.name = name;
 
                     f.parameters = parameters.Replace(" ", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                     functions.Add(f);
@@ -419,7 +418,7 @@ namespace IxneNix
             String t = str;
             foreach (char c in chars)
             {
-                temp = ""; ;
+                temp = "";
                 for (int i = 0; i < t.Length; i++)
                 {
                     char v = t[i];
@@ -461,18 +460,13 @@ namespace IxneNix
         /// <exception cref="ExpectedCharacterException"></exception>
         private static Codeblock GetFollowingCodeblock(Codeblock parent, int line)
         {
-            String[] l = parent.innerCode.Split('\n');
-            int start = -1;
-            int end = -1;
-
-            start = FindBeginningOfCodeBlock(parent.innerCode, line);
+            int start = FindBeginningOfCodeBlock(parent.innerCode, line);
             if (start == -1) throw new ExpectedCharacterException("Expected character: { to start Codeblock", line, '{');
 
-            end = FindEndOfCodeBlock(parent.innerCode, start);
+            int end = FindEndOfCodeBlock(parent.innerCode, start);
             if (end == -1) throw new ExpectedCharacterException("Expected character: } to end Codeblock", line, '}');
 
-            Codeblock cblock = new Codeblock(parent, start, end);
-            return cblock;
+            return new Codeblock(parent, start, end);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace IxneNix
         {
             this.name = name;
             this.value = value;
-            this.type = 0;
+            this.type = VariableType.String;
         }
     }
 }
