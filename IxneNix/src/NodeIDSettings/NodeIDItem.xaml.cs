@@ -53,10 +53,10 @@ namespace IxneNix.NodeIDSettings
         private void setBorderandID(int nodeID, Color color)
         {
             // Invoke lets this be called from threads other than the UI thread.
-            Dispatcher.Invoke((Action)(() => {
+            Dispatcher.Invoke(() => {
                 colorBorder.Background = new SolidColorBrush(color);
                 box.Text = nodeID.ToString();
-            }));
+            });
         }
 
         /// <summary>

@@ -114,12 +114,10 @@ namespace IxneNix.NodeIDSettings
             if (hasDuplicates)
             {
                 statusbox.Text = "Warning: Contains duplicates";
-                hasDuplicates = true;
             }
             else
             {
                 statusbox.Text = "";
-                hasDuplicates = false;
             }
             hasBeenModified = true;
         }
@@ -142,9 +140,7 @@ namespace IxneNix.NodeIDSettings
             string file = ReadCfgFile("ColorsAndNodeIDs.csv");
             // Splitting on '\n' leaves a trailing '\r' on CRLF rows, which StringToByteArray
             // strips. A final empty line has one field and is skipped.
-            string[] argArray = file.Split('\n').ToArray<string>();
-            Color[] list = new Color[argArray.Length];
-            int index = 0;
+            string[] argArray = file.Split('\n');
             Dictionary<int, Color> prefrences = new Dictionary<int, Color>();
             for (int i = 0; i < argArray.Length; i++)
             {
@@ -156,7 +152,6 @@ namespace IxneNix.NodeIDSettings
                 }
                 else
                 {
-                    index++;
                     if (!(int.TryParse(args[0], out int key)))
                     {
                         continue;
@@ -177,12 +172,10 @@ namespace IxneNix.NodeIDSettings
         }
         private string ReadCfgFile(string cmdfile)
         {
-            string allLines = "";
             try 
             { 
                 // A missing or unreadable file yields "", so no entries are loaded.
-                allLines = File.ReadAllText(Environment.CurrentDirectory + "\\cfg\\" + cmdfile); 
-                return allLines; 
+                return File.ReadAllText(Environment.CurrentDirectory + "\\cfg\\" + cmdfile); 
             }
             catch { return ""; }
         }
@@ -190,7 +183,7 @@ namespace IxneNix.NodeIDSettings
         {
             // Whitespace, including a trailing '\r', is removed first, so "FFFF0000\r" still
             // parses as four bytes.
-            hex = new string(hex.ToCharArray().Where(c => !Char.IsWhiteSpace(c)).ToArray());
+            hex = new string(hex.Where(c => !Char.IsWhiteSpace(c)).ToArray());
             // Each byte is read from two characters starting at an even offset, so "FF00" gives
             // {255, 0}.
             return Enumerable.Range(0, hex.Length)
