@@ -125,9 +125,8 @@ namespace IxneNix
                     unitsLabels[i].Content = units;
 
                     // Add graph series
-                    var tmp = new LineSeries();
-                    plot.Model.Series.Add(tmp);
-                    series[i] = tmp;
+                    series[i] = new LineSeries();
+                    plot.Model.Series.Add(series[i]);
 
                     // Set textbox text color
                     subvalue_boxes[i].Foreground = model.DefaultColors[i].ToBrush();

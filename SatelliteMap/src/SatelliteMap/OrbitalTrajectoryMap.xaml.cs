@@ -110,7 +110,7 @@ namespace SatelliteMap
         {
             var maps = new Bitmap(mapSource);
             // The aspect ratio fixes the drawing width from the grid height in UpdateMap.
-            AspectRatio = (double)maps.Width / (double)maps.Height;
+            AspectRatio = (double)maps.Width / maps.Height;
             MapImage = maps;
             MapProjection = projectionType;
             InitMapView();
@@ -475,8 +475,7 @@ namespace SatelliteMap
             //If the point is within the radius of the center
             if (delta < radius)
             {
-                int color2 = AddColor(picture[x + y * width], color);
-                picture[x + y * width] = color2;
+                picture[x + y * width] = AddColor(picture[x + y * width], color);
             }
             return delta;
         }
@@ -509,10 +508,9 @@ namespace SatelliteMap
         /// </summary>
         private byte OverlayChannel(byte value1, byte value2, byte value2Weight)
         {
-            int val1 = ((int)value1) * 255;
-            int val2 = ((int)value2) * value2Weight;
-            byte r = (byte)((val1 + val2) / (255 + value2Weight));
-            return r;
+            int val1 = value1 * 255;
+            int val2 = value2 * value2Weight;
+            return (byte)((val1 + val2) / (255 + value2Weight));
         }
         private Coordinate AntiPodeCoordinates(Coordinate coord)
         {
