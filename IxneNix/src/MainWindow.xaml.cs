@@ -74,8 +74,7 @@ namespace IxneNix
                 mapTimer.Start();
             };
 
-            // The modem raises these on its own threads, and calls the connection events with no
-            // null check.
+            // The modem raises these on its own threads.
             modem.OnSatelliteConnect += (sender, e) => Dispatcher.Invoke(() => status.Text = "Connected: " + e.DeviceType);
             modem.OnSatelliteDisconnect += (sender, e) => Dispatcher.Invoke(() => status.Text = "Disconnected: " + e.DeviceType);
             modem.OnPacketReceive += Modem_OnPacketReceive;
